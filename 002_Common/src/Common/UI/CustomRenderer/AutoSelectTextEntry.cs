@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Common.UI.CustomRenderer
+{
+    public class AutoSelectTextEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Threading;
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+
+namespace TvGuide.Droid
+{
+    [Activity(Theme = "@style/Theme.Splash", MainLauncher = true, NoHistory = true, ScreenOrientation = ScreenOrientation.Portrait)]
+    class SplashActivity : Activity
+    {
+        private static double MinSplachhScreenTimeMS = 1000;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            DateTime start = DateTime.Now;
+
+            base.OnCreate(bundle);
+
+            TimeSpan diff = DateTime.Now - start;
+            if (diff.TotalMilliseconds < MinSplachhScreenTimeMS)
+            {
+                Thread.Sleep((int)(MinSplachhScreenTimeMS - diff.TotalMilliseconds));
+            }
+            StartActivity(typeof(MainActivity));
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Android.OS;
+using Android.Runtime;
+
+namespace TvGuide.Droid
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
+	public partial class Resource
+	{
+		static Resource ()
+		{
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues ();
+		}
+	}
+}
