@@ -12,8 +12,8 @@ namespace TvGuide.Settings
     {
         public static SelectedChannelsSettings Instance { get; } = new SelectedChannelsSettings();
 
-        static string SelectedChannelsPreferenceKey = "SelectedChannelsSettingsKey";
-        static string SerializeSeparator = "<[0]>";
+        const string SelectedChannelsPreferenceKey = "SelectedChannelsSettingsKey";
+        const string SerializeSeparator = "<[0]>";
         ReadOnlyCollection<TvData.Channel> __channels;
 
         public SelectedChannelsSettings()

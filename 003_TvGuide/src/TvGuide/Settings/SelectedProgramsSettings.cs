@@ -12,8 +12,8 @@ namespace TvGuide.Settings
     {
         public static SelectedProgramsSettings Instance { get; } = new SelectedProgramsSettings();
 
-        static string SelectedProgramsPreferenceKey = "SelectedProgramsSettingsChannels";
-        static string SerializeSeparator = "<[1]>";
+        const string SelectedProgramsPreferenceKey = "SelectedProgramsSettingsChannels";
+        const string SerializeSeparator = "<[1]>";
 
         List<ProgramEntry> _programEntries = new List<ProgramEntry>();
 

@@ -17,7 +17,7 @@ namespace TvGuide.Data.TvData
 
         public Uri GetScheduleUri(RunDay runDay)
         {
-            return new Uri(@"http://www.tvschedule.example/tv/schedule/" + Id + @"/" + runDay.ToScheduleUrlString() + @"utc.txt");
+            return new Uri((Environment.GetEnvironmentVariable("TVGUIDE_SCHEDULE_URL") ?? @"http://www.tvschedule.example/tv/schedule/") + Id + @"/" + runDay.ToScheduleUrlString() + @"utc.txt");
         }
 
         public string GetLogoImagePath()

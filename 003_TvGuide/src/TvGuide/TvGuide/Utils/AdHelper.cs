@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Common.Advertising.HorizontalBannerAdControl;
+using static Common.Advertising.HorizontalBannerAdControl;
 using Common.InAppProducts;
 using TvGuide.Settings;
 using TvGuide.UI.Common.Pages;

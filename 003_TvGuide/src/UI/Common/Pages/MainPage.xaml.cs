@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Common;
-using Common.Extensions;
 using Common.Utils;
 using TvGuide.Controller;
 using TvGuide.Data;
@@ -44,6 +43,7 @@ namespace TvGuide.UI.Common.Pages
             _feedbackToolbarItem.Text = AppResources.MainPage_FeedbackToolbarItem;
             _shareToolbarItem.Text = AppResources.MainPage_ShareToolbarItem;
             _aboutToolbarItem.Text = AppResources.MainPage_AboutToolbarItem;
+            _perfTestToolbarItem.Text = "Performance Test";
 
             string pleaseRateTitle = AppResources.MainPage_ShareTitle;
             string pleaseRateMessage = AppResources.MainPage_ShareText;
@@ -222,7 +222,7 @@ namespace TvGuide.UI.Common.Pages
                 Text = string.Empty,
                 Action = async delegate
                 {
-                    await DisplayAlert("Performance Test", "Time Elapsed: " + new TimeSpan(stopWatch.ElapsedTicks).TotalSeconds.ToString("F3"), "Close");
+                    await DisplayAlert("Performance Test", "Time Elapsed: " + stopWatch.Elapsed.TotalSeconds.ToString("F3"), "Close");
                 }
             });
 

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 using TvGuide.Data;
 using TvGuide.Controller;
 using TvGuide.Data.TvData;
-using TvGuide.UI.Common.Layouts;
 
 namespace TvGuide.UI.Common.Controls
 {

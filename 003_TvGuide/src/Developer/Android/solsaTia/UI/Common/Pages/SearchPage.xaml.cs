@@ -152,7 +152,7 @@ namespace TvGuide.UI.Common.Pages
                     HttpClient httpClient = new HttpClient();
                     StringContent stringContent = new StringContent(data, Encoding.UTF8, "application/json");
 
-                    HttpResponseMessage response = await httpClient.PostAsync("https://listings-search.example/api/Search", stringContent);
+                    HttpResponseMessage response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("TVGUIDE_SEARCH_URL") ?? "https://listings-search.example/api/Search", stringContent);
 
                     if (response.IsSuccessStatusCode)
                     {
