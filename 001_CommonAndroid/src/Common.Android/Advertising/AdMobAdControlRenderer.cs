@@ -12,6 +12,8 @@ using Android.Content;
 using System.Linq;
 using Xamarin.Forms.Internals;
 
+[assembly: ExportRenderer(typeof(HorizontalBannerAdControl), typeof(Common.Droid.Advertising.HorizontalBannerAdControlRenderer))]
+
 namespace Common.Droid.Advertising
 {
     //-------------------------------------------------------------------------
@@ -106,10 +108,16 @@ namespace Common.Droid.Advertising
     {
         //---------------------------------------------------------------------
         private IAdProvider _currentAdProvider;
-        private List<HorizontalBannerAdControl.AdUnitId> _adUnitIds;
+        private List<HorizontalBannerAdControl.AdUnitId> _adUnitIds = new List<HorizontalBannerAdControl.AdUnitId>();
 
         //---------------------------------------------------------------------
         private string _statusString = string.Empty;
+
+        //---------------------------------------------------------------------
+        public HorizontalBannerAdControlRenderer(Context context) : base(context)
+        {
+            this.ViewDetachedFromWindow += this.HorizontalBannerAdControlRenderer_ViewDetachedFromWindow;
+        }
 
         //---------------------------------------------------------------------
         private void HorizontalBannerAdControlRenderer_ViewDetachedFromWindow(object sender, ViewDetachedFromWindowEventArgs e)

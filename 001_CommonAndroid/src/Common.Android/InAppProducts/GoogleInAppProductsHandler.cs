@@ -81,7 +81,7 @@ namespace Common.Droid.InAppProducts
                     {
                         var purchase = purchases.FirstOrDefault(x => x.ProductId == inAppBillingProduct.ProductId);
 
-                        InAppProduct.InAppProductState state =  InAppProduct.InAppProductState.NotPurchased;
+                        InAppProduct.InAppProductState state =  InAppProduct.InAppProductState.Available;
                         if (purchase != null)
                         {
                             switch(purchase.State)
@@ -102,7 +102,7 @@ namespace Common.Droid.InAppProducts
                                 state = InAppProduct.InAppProductState.Restored;
                                 break;
                                 case Plugin.InAppBilling.PurchaseState.Deferred:
-                                state = InAppProduct.InAppProductState.PaymentDeferred;
+                                state = InAppProduct.InAppProductState.Deferred;
                                 break;
                                 case Plugin.InAppBilling.PurchaseState.Canceled:
                                 state = InAppProduct.InAppProductState.Canceled;

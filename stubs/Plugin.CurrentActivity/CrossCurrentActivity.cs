@@ -1,0 +1,18 @@
+// Stand-in for Plugin.CurrentActivity (not available here): holds the activity the app handed it.
+using Android.App;
+using Android.OS;
+
+namespace Plugin.CurrentActivity
+{
+    public class CrossCurrentActivity
+    {
+        public static CrossCurrentActivity Current { get; } = new CrossCurrentActivity();
+
+        public Activity Activity { get; set; }
+
+        public void Init(Activity activity, Bundle bundle)
+        {
+            Activity = activity;
+        }
+    }
+}
