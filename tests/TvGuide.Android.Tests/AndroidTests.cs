@@ -20,6 +20,7 @@ using TvGuide.Data.TvData;
 using TvGuide.Droid;
 using TvGuide.Settings;
 using TvGuide.UI.Common.Controls;
+using TvGuide.UI.Common.Pages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -144,11 +145,36 @@ namespace TvGuide.Android.Tests
             Assert.False(ApplicationSettings.Instance.RemoveAdsProductPurchased);
 
             Label info = Named<Label>(page, "_infoLabel1");
-            Do(() => Enumerable.Range(0, 9).ToList().ForEach(x => info.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(info)));
+            Tap(info, 9);
             Assert.Empty(AlertRequest.Open);
             Tap(info);
             Assert.Equal("Donate Debug Info", Alert().Title);
             Assert.Equal(DependencyService.Get<IInAppProductsHandler>().GetDebugInfo(), Alert().Message);
+        }
+
+        [Fact]
+        public void RemoveAdsPageSaysNotAvailableWithoutTheStoreProductAndMailsTheInstallationId()
+        {
+            InAppBillingProduct removeAds = InAppBillingImplementation.Products.Single(x => x.ProductId == "removeads01");
+            InAppBillingImplementation.Products.Remove(removeAds);
+            try
+            {
+                Page page = Toolbar("_removeAdsToolbarItem");
+                Label status = Named<Label>(page, "_statusLabel");
+                Assert.True(Until(() => status.Text == AppResources.RemoveAdsPage_StatusNotAvailable));
+                Assert.True(status.IsVisible);
+                Assert.Empty(Tree(page).OfType<InAppProductControl>());
+
+                int count = Email.Messages.Count;
+                Click(page, "_sendMailButton");
+                Assert.Equal(count + 1, Email.Messages.Count);
+                Assert.Contains(ApplicationSettings.Instance.InstallationId.ToString(), Email.Messages.Last().Body);
+                Assert.StartsWith(AppInfo.Name + " (", Email.Messages.Last().Subject);
+            }
+            finally
+            {
+                InAppBillingImplementation.Products.Insert(0, removeAds);
+            }
         }
 
         [Fact]
@@ -158,6 +184,24 @@ namespace TvGuide.Android.Tests
             Assert.Equal(new[] { "€1.09", "€2.29", "€5.49" }.Select(x => string.Format(AppResources.DonatePage_DonateProduct, x)), Alert().Buttons);
             Answer(Alert().Buttons[1]);
             AssertUnpaid("donate02_1");
+        }
+
+        [Fact]
+        public void DonateSaysNoneFoundWhenAllArePurchasedAndShowsDebugInfoAfterTenTaps()
+        {
+            DonatePage.DonateProductIds.ForEach(x => CrossInAppBilling.Current.AddTestPurchase(x));
+            Page page = Toolbar("_donateToolbarItem");
+            Click(page, "_donateButton");
+            Assert.False(Alert().IsActionSheet);
+            Assert.Equal(AppResources.DonatePage_DonatePopupNoDonationsText, Alert().Message);
+            Answer(null);
+
+            Label info = Named<Label>(page, "_infoLabel");
+            Tap(info, 9);
+            Assert.Empty(AlertRequest.Open);
+            Tap(info);
+            Assert.Equal("Donate Debug Info", Alert().Title);
+            Assert.Equal(DependencyService.Get<IInAppProductsHandler>().GetDebugInfo(), Alert().Message);
         }
 
         [Fact]
@@ -174,6 +218,48 @@ namespace TvGuide.Android.Tests
             Click(search, "_searchButton");
             Assert.Equal("Ads Info", Alert().Title);
             Assert.EndsWith("Ad status: " + NL + AdControl.LastAdStatus, Alert().Message);
+        }
+
+        [Fact]
+        public void HiddenForceAndTestAdCodesShowABannerBeforeTheFifthStartThenWithTheTestUnit()
+        {
+            (bool force, bool test) = (ApplicationSettings.Instance.ForceAds, ApplicationSettings.Instance.ShowTestAds);
+            string Code(string code)
+            {
+                Page search = Toolbar("_searchToolbarItem");
+                Do(() => Named<Entry>(search, "_searchEntry").Text = code);
+                Click(search, "_searchButton");
+                string message = Alert().Message;
+                Answer(null);
+                ReturnToMain();
+                return message;
+            }
+            try
+            {
+                ApplicationSettings.Instance.AppLaunchedCount = 1;
+                ApplicationSettings.Instance.ForceAds = ApplicationSettings.Instance.ShowTestAds = false;
+                Assert.Equal("Force ads enabled", Code("adforcead"));
+                Assert.True(Until(() => Banner() != null));
+                Assert.Equal("ca-app-pub-0000000000000000/0000000000", Banner().AdUnitIds.Single().Id);
+
+                Assert.Equal("Test ads enabled", Code("adtestad"));
+                Assert.True(Until(() => Banner() != null));
+                Assert.Equal("ca-app-pub-3940256099942544/6300978111", Banner().AdUnitIds.Single().Id);
+            }
+            finally
+            {
+                (ApplicationSettings.Instance.ForceAds, ApplicationSettings.Instance.ShowTestAds) = (force, test);
+            }
+        }
+
+        [Fact]
+        public void RemoveAdsLabelUnderTheBannerOpensTheRemoveAdsPage()
+        {
+            ShowBanner();
+            Label removeAds = Named<Label>(Main, "_removeAdsLabel");
+            Assert.True(removeAds.IsVisible);
+            Tap(removeAds);
+            Assert.IsType<RemoveAdsPage>(Nav.CurrentPage);
         }
 
         [Fact]

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
+using TvGuide.Controller;
+using TvGuide.Data;
 using TvGuide.Data.TvData;
 using TvGuide.UI.Common.Controls;
 using TvGuide.UI.Common.Pages;
@@ -14,40 +12,21 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace TvGuide.Tests
 {
     // One app for all tests: storage in a temp folder, the listings server stand-in (without music.txt) on a free port.
     public class AppFixture : IDisposable
     {
         readonly string _root = Directory.CreateTempSubdirectory("tvguide-tests").FullName;
-        readonly Process _server;
+        readonly ListingsServer _server;
 
         public AppFixture()
         {
             FileSystem.AppDataDirectory = Directory.CreateDirectory(Path.Combine(_root, "app")).FullName;
             Listings = Directory.CreateDirectory(Path.Combine(_root, "listings")).FullName;
-
-            string repo = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(repo, "TvGuide.slnx")))
-                repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            ShippedListings = Path.Combine(repo, "stubs", "ListingsServer", "listings");
             foreach (string file in Directory.GetFiles(ShippedListings).Where(x => !x.EndsWith("music.txt")))
                 File.Copy(file, Path.Combine(Listings, Path.GetFileName(file)));
-
-            string configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-            string url = "http://127.0.0.1:" + FreePort();
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string arg in new[] { Path.Combine(repo, "stubs", "ListingsServer", "bin", configuration, "net10.0", "ListingsServer.dll"), "--urls", url, "--listings", Listings })
-                start.ArgumentList.Add(arg);
-            _server = Process.Start(start);
-            _server.BeginOutputReadLine();
-            _server.BeginErrorReadLine();
-            WaitForServer(url + "/tv/schedule/tv1/20260101utc.txt");
-
-            Environment.SetEnvironmentVariable("TVGUIDE_SCHEDULE_URL", url + "/tv/schedule/");
-            Environment.SetEnvironmentVariable("TVGUIDE_SEARCH_URL", url + "/api/Search");
+            _server = new ListingsServer(Listings);
 
             AppTest.Do(() =>
             {
@@ -63,38 +42,11 @@ namespace TvGuide.Tests
         public NavigationPage Nav { get; }
         public MainPage Main { get; }
         public string Listings { get; }
-        public string ShippedListings { get; }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        static void WaitForServer(string url)
-        {
-            using var client = new HttpClient();
-            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(60); System.Threading.Thread.Sleep(200))
-            {
-                try
-                {
-                    if (client.GetAsync(url).Result.IsSuccessStatusCode)
-                        return;
-                }
-                catch (Exception)
-                {
-                }
-            }
-            throw new TimeoutException("listings server did not start");
-        }
+        public string ShippedListings => ListingsServer.ShippedListings;
 
         public void Dispose()
         {
-            _server.Kill(true);
-            _server.WaitForExit();
+            _server.Dispose();
             Directory.Delete(_root, true);
         }
     }
@@ -105,7 +57,7 @@ namespace TvGuide.Tests
     }
 
     [Collection("App")]
-    public abstract class AppTest : IDisposable
+    public abstract class AppTest : UiTest, IDisposable
     {
         protected readonly AppFixture Fixture;
 
@@ -117,18 +69,6 @@ namespace TvGuide.Tests
         protected NavigationPage Nav => Fixture.Nav;
         protected MainPage Main => Fixture.Main;
 
-        public static void Idle() => MainLoop.Current.RunUntilIdle();
-
-        public static void Do(Action action)
-        {
-            MainLoop.Current.BeginInvokeOnMainThread(action);
-            Idle();
-        }
-
-        protected static IEnumerable<Element> Tree(Element element) => ElementTree.GetChildren(element).SelectMany(x => Tree(x).Prepend(x));
-
-        protected static T Named<T>(Element root, string name) where T : Element => Tree(root).OfType<T>().First(x => x.StyleId == name);
-
         protected static string Text(Label label) => label.Text ?? string.Concat(label.FormattedText.Spans.Select(x => x.Text));
 
         protected static void Tap(Element root)
@@ -136,8 +76,6 @@ namespace TvGuide.Tests
             View view = Tree(root).Prepend(root).OfType<View>().First(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             Do(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
         }
-
-        protected static void Click(Element root, string name) => Do(() => Named<Button>(root, name).SendClicked());
 
         protected static AlertRequest Alert() => AlertRequest.Open.Single();
 
@@ -183,6 +121,20 @@ namespace TvGuide.Tests
 
         protected List<string[]> Listing(string channelId) =>
             File.ReadAllLines(Path.Combine(Fixture.ShippedListings, channelId + ".txt")).Where(x => x.Trim().Length > 0).Select(x => x.Split('\t')).ToList();
+
+        // Setting TZ moves the app's local time: the minute timer sees it at its next tick. A zone whose TV day is (or is not) today's.
+        protected static void SetZone(string zone)
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        protected static string OtherZone(bool sameTvDay, params string[] zones)
+        {
+            DateTime now = DateTime.UtcNow;
+            return zones.First(x => TimeZoneInfo.FindSystemTimeZoneById(x).GetUtcOffset(now) != TimeZoneInfo.Local.GetUtcOffset(now)
+                && (new RunDay(TimeZoneInfo.ConvertTimeBySystemTimeZoneId(now, x).AddHours(-5)).DayIndex == AppController.Instance.TodayRunDay.DayIndex) == sameTvDay);
+        }
 
         protected List<SelectedProgramEntryControl> Strip() => Tree(Main).OfType<SelectedProgramEntryControl>().ToList();
 

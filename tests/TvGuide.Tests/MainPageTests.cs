@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -313,13 +314,8 @@ namespace TvGuide.Tests
         public void MinuteTimerReloadsTheScheduleWhenTheDayChanges()
         {
             int today = AppController.Instance.TodayRunDay.DayIndex;
-            string zone = new[] { "Etc/GMT-14", "Etc/GMT+12" }.First(x => new RunDay(TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, x).AddHours(-5)).DayIndex != today);
+            string zone = OtherZone(false, "Etc/GMT-14", "Etc/GMT+12");
             string saved = Environment.GetEnvironmentVariable("TZ");
-            void SetZone(string value)
-            {
-                Environment.SetEnvironmentVariable("TZ", value);
-                TimeZoneInfo.ClearCachedData();
-            }
             try
             {
                 SetZone(zone);
@@ -335,6 +331,72 @@ namespace TvGuide.Tests
                 Idle();
             }
             Assert.All(Schedules(), x => Assert.Equal(today, x.RunDay.DayIndex));
+        }
+
+        [Fact]
+        public void MinuteTimerDropsEndedProgramsAndMovesTheStripProgress()
+        {
+            Program first = TvDataManager.Instance.GetSchedule(Channels.GetChannel("tv1"), AppController.Instance.SelectedRunDay).Programs.First(x => x.Time + x.Duration > DateTime.UtcNow);
+            TimeSpan duration = first.Duration;
+            ProgramEntry running = Entry("Progress test", DateTime.UtcNow.AddMinutes(-30), 60);
+            List<string> shown = Titles(Schedule("tv1"));
+            string saved = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Do(() => SelectedProgramsSettings.Instance.Add(running));
+                BoxView progress = Tree(Strip().Single()).OfType<BoxView>().Single(x => x.StyleId == null);
+                Assert.Equal(first.Title, shown[0]);
+
+                first.Duration = DateTime.UtcNow - first.Time - TimeSpan.FromMinutes(1);
+                running.Program.Duration = TimeSpan.FromMinutes(120);
+                SetZone(OtherZone(true, "Etc/GMT-1", "Etc/GMT+1", "Etc/GMT-2"));
+                Assert.True(MainLoop.Current.RunUntil(() => Titles(Schedule("tv1")).Count < shown.Count, TimeSpan.FromSeconds(20)));
+                Assert.Equal(shown.Skip(1), Titles(Schedule("tv1")));
+                Assert.InRange(progress.WidthRequest / LayoutValues.SelectedProgramEntryControl_BackgroundBoxView_WidthRequest, 0.2, 0.3);
+            }
+            finally
+            {
+                first.Duration = duration;
+                Do(() => SelectedProgramsSettings.Instance.Remove(running));
+                SetZone(saved);
+                MainLoop.Current.RunUntil(() => Titles(Schedule("tv1")).Count == shown.Count, TimeSpan.FromSeconds(20));
+            }
+            Assert.Equal(shown, Titles(Schedule("tv1")));
+        }
+
+        [Fact]
+        public void HeaderAndScheduleScrollSidewaysTogether()
+        {
+            ScrollView header = Named<ScrollView>(Main, "_channelHeaderScrollView"), schedule = Named<ScrollView>(Main, "_channelScheduleScrollView");
+            try
+            {
+                Do(() => schedule.SetScrolledPosition(120, 40));
+                Assert.Equal((120d, 0d), (header.ScrollX, header.ScrollY));
+                Do(() => header.SetScrolledPosition(30, 0));
+                Assert.Equal((30d, 40d), (schedule.ScrollX, schedule.ScrollY));
+            }
+            finally
+            {
+                Do(() => schedule.SetScrolledPosition(0, 0));
+            }
+        }
+
+        [Fact]
+        public void PerformanceTestFillsTenTestSchedulesAndReportsItsTime()
+        {
+            try
+            {
+                Toolbar("_perfTestToolbarItem");
+                Assert.Equal("Performance Test", Alert().Title);
+                Assert.InRange(double.Parse(Alert().Message.Substring("Time Elapsed: ".Length)), 0.001, 30);
+                Assert.Equal(10, Tree(Main).OfType<ChannelHeaderControl>().Count());
+                Assert.Equal(10, Schedules().Count);
+                Assert.All(Schedules().SelectMany(Titles), x => Assert.StartsWith("Test program ", x));
+            }
+            finally
+            {
+                Toolbar("_refreshToolbarItem");
+            }
         }
     }
 }

@@ -115,7 +115,7 @@ namespace TvGuide.Tests
                 ["time"] = good + "\n23:30\t90\t4\t\tTitle",
                 ["number"] = good + "\n2030-01-10T23:30Z\tninety\t4\t\tTitle",
             };
-            string url = $"http://127.0.0.1:{AppFixture.FreePort()}/";
+            string url = $"http://127.0.0.1:{ListingsServer.FreePort()}/";
             string saved = Environment.GetEnvironmentVariable("TVGUIDE_SCHEDULE_URL");
             using var listener = new HttpListener { Prefixes = { url } };
             listener.Start();
