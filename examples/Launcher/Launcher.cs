@@ -287,6 +287,7 @@ string LineOf(Element element)
         Entry entry => "<" + entry.Text + ">",
         Picker picker => "picker: " + picker.SelectedItem,
         Image image => TextOf(image) is string name ? "image " + name : null,
+        ScrollView scroll when scroll.ScrollX != 0 || scroll.ScrollY != 0 => $"(scrolled {scroll.ScrollX},{scroll.ScrollY})",
         View view when !(view is Layout) && view.GetType().Assembly != typeof(View).Assembly => "(" + view.GetType().Name + ")",
         _ => null
     };
