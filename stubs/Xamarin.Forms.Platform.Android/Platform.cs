@@ -83,7 +83,7 @@ namespace Xamarin.Forms.Platform.Android
                 _page.PropertyChanged -= _page_OnPropertyChanged;
             }
 
-            _rendererTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>())
+            _rendererTypes ??= AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>())
                 .GroupBy(a => a.Handler).ToDictionary(g => g.Key, g => g.Last().Target);
             _context = context;
             _page = page;

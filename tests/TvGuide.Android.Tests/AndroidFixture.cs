@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Common.Advertising;
+using Common.InAppProducts;
 using Plugin.InAppBilling;
 using TvGuide.Droid;
 using TvGuide.Settings;
@@ -94,6 +95,16 @@ namespace TvGuide.Android.Tests
         {
             AlertRequest alert = Alert();
             Do(() => alert.Answer(choice));
+        }
+
+        // The store's debug info opens on the tenth tap on the page's info label, not before.
+        protected static void AssertDebugInfoAfterTenTaps(Label info)
+        {
+            Tap(info, 9);
+            Assert.Empty(AlertRequest.Open);
+            Tap(info);
+            Assert.Equal("Donate Debug Info", Alert().Title);
+            Assert.Equal(DependencyService.Get<IInAppProductsHandler>().GetDebugInfo(), Alert().Message);
         }
 
         protected static Page Toolbar(string name)

@@ -144,12 +144,7 @@ namespace TvGuide.Android.Tests
             AssertUnpaid("removeads01");
             Assert.False(ApplicationSettings.Instance.RemoveAdsProductPurchased);
 
-            Label info = Named<Label>(page, "_infoLabel1");
-            Tap(info, 9);
-            Assert.Empty(AlertRequest.Open);
-            Tap(info);
-            Assert.Equal("Donate Debug Info", Alert().Title);
-            Assert.Equal(DependencyService.Get<IInAppProductsHandler>().GetDebugInfo(), Alert().Message);
+            AssertDebugInfoAfterTenTaps(Named<Label>(page, "_infoLabel1"));
         }
 
         [Fact]
@@ -196,12 +191,7 @@ namespace TvGuide.Android.Tests
             Assert.Equal(AppResources.DonatePage_DonatePopupNoDonationsText, Alert().Message);
             Answer(null);
 
-            Label info = Named<Label>(page, "_infoLabel");
-            Tap(info, 9);
-            Assert.Empty(AlertRequest.Open);
-            Tap(info);
-            Assert.Equal("Donate Debug Info", Alert().Title);
-            Assert.Equal(DependencyService.Get<IInAppProductsHandler>().GetDebugInfo(), Alert().Message);
+            AssertDebugInfoAfterTenTaps(Named<Label>(page, "_infoLabel"));
         }
 
         [Fact]
