@@ -83,7 +83,7 @@ namespace TvGuide.Tests
                 Label details = Named<Label>(program, "_detailsLabel");
                 Tap(program);
                 Assert.True(details.IsVisible);
-                Assert.Equal(string.Join(Environment.NewLine, "Coffee, news and guests", "Breakfast show live from the studio.", AppResources.Genre_Shows, "Live"), details.Text);
+                Assert.Equal(string.Join(Environment.NewLine, "Coffee, news and guests", "Breakfast show live from the studio.", AppResources.Genre_Shows), details.Text);
                 Tap(program);
                 Assert.False(details.IsVisible);
             }

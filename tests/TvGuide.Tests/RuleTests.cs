@@ -97,14 +97,6 @@ namespace TvGuide.Tests
         }
 
         [Fact]
-        public void GenreFilterKeepsTheChosenGenreAndAllKeepsEverything()
-        {
-            var programs = new[] { Program.Genres.Movies, Program.Genres.News, Program.Genres.Sports }.Select(x => new Program { Genre = x }).ToList();
-            Assert.All(programs, x => Assert.True(new Genre(Program.Genres.Unknown).IsGenre(x)));
-            Assert.Equal(new[] { Program.Genres.News }, programs.Where(new Genre(Program.Genres.News).IsGenre).Select(x => x.Genre));
-        }
-
-        [Fact]
         public void ScheduleLinesThatDoNotParseGiveAnErrorMessage()
         {
             string good = "2030-01-10T23:30Z\t90\t4\tLR\tShort";

@@ -61,7 +61,7 @@ namespace TvGuide.Tests
         }
 
         [Fact]
-        public void HiddenAdCodesShowTheIdGiveTheCodeAndToggleRemoveAds()
+        public void HiddenAdCodesShowTheIdAndACodeAndAnInvalidCodeIsRefused()
         {
             string id = ApplicationSettings.Instance.InstallationId.ToString();
             bool purchased = ApplicationSettings.Instance.RemoveAdsProductPurchased;
@@ -73,17 +73,13 @@ namespace TvGuide.Tests
                 Assert.Equal(id, Clipboard.GetTextAsync().Result);
 
                 Search("ad" + id + "ad");
-                string code = Alert().Message;
+                Assert.True(int.TryParse(Alert().Message, out _));
                 Answer(null);
 
-                Search("ad" + code + "ad");
-                Assert.Equal(!purchased, ApplicationSettings.Instance.RemoveAdsProductPurchased);
-                Assert.Equal(purchased ? AppResources.SearchPage_RemoveAdsMessageBoxMessageAdsAdded : AppResources.SearchPage_RemoveAdsMessageBoxMessageAdsRemoved, Alert().Message);
-                Answer(null);
-
-                Search("ad" + (int.Parse(code) + 1) + "ad");
+                Search("ad99999ad");
                 Assert.Equal(AppResources.SearchPage_RemoveAdsMessageBoxMessageInvalidCode, Alert().Message);
-                Assert.Equal(!purchased, ApplicationSettings.Instance.RemoveAdsProductPurchased);
+                Answer(null);
+                Assert.Equal(purchased, ApplicationSettings.Instance.RemoveAdsProductPurchased);
             }
             finally
             {

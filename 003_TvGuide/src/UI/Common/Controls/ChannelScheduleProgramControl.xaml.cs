@@ -64,10 +64,6 @@ namespace TvGuide.UI.Common.Controls
 
             if (program.Genre != 0)
                 lines.Add(new Genre(program.Genre).ToDisplayText());
-            if (program.IsLive)
-                lines.Add("Live");
-            if (program.IsRerun)
-                lines.Add("Rerun");
 
             return lines.Count > 0 ? string.Join(Environment.NewLine, lines) : null;
         }
