@@ -117,7 +117,7 @@ string Do(string command, string arg)
                 {
                     case Button button: button.SendClicked(); break;
                     case MenuItem item: item.Activate(); break;
-                    case MR.Gestures.AbsoluteLayout layout: layout.RaiseLongPressing(); break;
+                    case MR.Gestures.AbsoluteLayout layout when command == "hold": layout.RaiseLongPressing(); break;
                     case View view: view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped(view)); break;
                 }
             });

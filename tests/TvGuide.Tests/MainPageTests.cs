@@ -227,6 +227,7 @@ namespace TvGuide.Tests
 
                 Page order = Nav.CurrentPage;
                 Tap(Named<Image>(Tree(order).OfType<ChannelItemOrderControl>().Single(x => x.Channel.Id == "kids"), "_moveUpImage"));
+                Do(() => { order.SendDisappearing(); order.SendAppearing(); });
                 Click(order, "_saveButton");
 
                 string[] expected = saved.Select(x => x.Id).Where(x => x != "sport").Append("kids").ToArray();

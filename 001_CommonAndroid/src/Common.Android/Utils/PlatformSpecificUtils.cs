@@ -14,6 +14,7 @@ namespace Common.Droid.Utils
     public class PlatformSpecificUtils : IPlatformSpecificUtils
     {
         private Typeface textTypeface;
+        private string textTypefaceName;
 
         //---------------------------------------------------------------------
         public bool AddCalendarAppointment(string title, string description, DateTime startTime, DateTime stopTime)
@@ -84,9 +85,10 @@ namespace Common.Droid.Utils
                 return Typeface.Default;
             }
 
-            if (this.textTypeface == null)
+            if (this.textTypeface == null || this.textTypefaceName != fontName)
             {
                 this.textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                this.textTypefaceName = fontName;
             }
 
             return this.textTypeface;

@@ -43,7 +43,7 @@ namespace TvGuide.Utils
                     break;
 
                 case TimeFormats.Hour12:
-                    dateTimeFormat = "h:mm " + ((dateTime.Hour < 12) ? "\\A\\M" : "\\P\\M"); //hh:mm tt or => h:mm AM;
+                    dateTimeFormat = "h:mm " + ((dateTime.ToLocalTime().Hour < 12) ? "\\A\\M" : "\\P\\M"); //hh:mm tt or => h:mm AM;
                     break;
             }
             

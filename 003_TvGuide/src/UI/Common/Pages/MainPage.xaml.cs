@@ -238,7 +238,7 @@ namespace TvGuide.UI.Common.Pages
 	            Text = string.Empty,
 	            Action = delegate
 	            {
-	                foreach (View child in _channelScheduleStackLayout.Children)
+	                foreach (View child in _channelHeaderStackLayout.Children)
 	                    if (child is ImageLabelButton)
 	                        ((ImageLabelButton)child).Clicked -= AddMoreChannelsButton_Clicked;
 

@@ -23,6 +23,11 @@ namespace TvGuide.UI.Common.Pages
 
         private void OrderChannelsPage_OnAppearing(object sender, EventArgs e)
         {
+            if (_channelsStackLayout.Children.Any())
+            {
+                return;
+            }
+
             Device.BeginInvokeOnMainThread(() =>
             {
                 foreach (var channelData in _channels)

@@ -149,10 +149,10 @@ namespace TvGuide.UI.Common.Pages
 
                     string data = JsonUtil.Serialize(searchRequestData);
 
-                    HttpClient httpClient = new HttpClient();
+                    using HttpClient httpClient = new HttpClient();
                     StringContent stringContent = new StringContent(data, Encoding.UTF8, "application/json");
 
-                    HttpResponseMessage response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("TVGUIDE_SEARCH_URL") ?? "https://listings-search.example/api/Search", stringContent);
+                    using HttpResponseMessage response = await httpClient.PostAsync(Environment.GetEnvironmentVariable("TVGUIDE_SEARCH_URL") ?? "https://listings-search.example/api/Search", stringContent);
 
                     if (response.IsSuccessStatusCode)
                     {
