@@ -7,7 +7,7 @@ using TvGuide.Utils;
 using Xamarin.Forms;
 using static TvGuide.Settings.SelectedProgramsSettings;
 
-namespace TvGuide.UI.COmmon
+namespace TvGuide.UI.Common
 {
     internal static class ProgramUtils
     {

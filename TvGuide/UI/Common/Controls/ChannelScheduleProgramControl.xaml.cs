@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TvGuide.Data;
 using TvGuide.Data.TvData;
 using TvGuide.Settings;
-using TvGuide.UI.COmmon;
 using TvGuide.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

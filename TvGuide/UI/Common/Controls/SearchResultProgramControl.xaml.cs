@@ -1,7 +1,6 @@
 using System;
 using TvGuide.Data.TvData;
 using TvGuide.Settings;
-using TvGuide.UI.COmmon;
 using TvGuide.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

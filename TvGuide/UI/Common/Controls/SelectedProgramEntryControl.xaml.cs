@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Utils = TvGuide.Utils;
-using COmmon = TvGuide.UI.COmmon;
 
 namespace TvGuide.UI.Common.Controls
 {
@@ -71,12 +70,12 @@ namespace TvGuide.UI.Common.Controls
 
         private async void Calendar_TapGestureRecognizer_OnTapped(object sender, EventArgs e)
         {
-            await COmmon.ProgramUtils.AddToCalendarAsync(ProgramEntry.Channel, ProgramEntry.Program);
+            await ProgramUtils.AddToCalendarAsync(ProgramEntry.Channel, ProgramEntry.Program);
         }
 
         private async void SelectedProgramEntryControl_OnLongPressing(object sender, MR.Gestures.LongPressEventArgs e)
         {
-            await COmmon.ProgramUtils.ShowContextMenuAsync(ProgramEntry.Channel, ProgramEntry.Program);
+            await ProgramUtils.ShowContextMenuAsync(ProgramEntry.Channel, ProgramEntry.Program);
         }
 
         private double __progress;
