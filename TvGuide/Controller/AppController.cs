@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TvGuide.Data;
+using TvGuide.Data.TvData;
 
 namespace TvGuide.Controller
 {
@@ -43,14 +44,14 @@ namespace TvGuide.Controller
 
             Genres = new ReadOnlyCollection<Genre>(new List<Genre>
             {
-                new Genre(0),
-                new Genre(4),
-                new Genre(1),
-                new Genre(2),
-                new Genre(3),
-                new Genre(5),
-                new Genre(7),
-                new Genre(6),
+                new Genre(Program.Genres.Unknown),
+                new Genre(Program.Genres.Shows),
+                new Genre(Program.Genres.Movies),
+                new Genre(Program.Genres.Series),
+                new Genre(Program.Genres.News),
+                new Genre(Program.Genres.Sports),
+                new Genre(Program.Genres.Documentaries),
+                new Genre(Program.Genres.Kids),
             });
             DefaultGenre = Genres[0];
             SelectedGenre = DefaultGenre;

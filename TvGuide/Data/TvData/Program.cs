@@ -32,7 +32,7 @@ namespace TvGuide.Data.TvData
 
         public bool IsGenre(int genre)
         {
-            return genre == 0 || genre == Genre;
+            return genre == Genres.Unknown || genre == Genre;
         }
 
         public override bool Equals(object obj)
