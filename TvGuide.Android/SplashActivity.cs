@@ -9,7 +9,7 @@ namespace TvGuide.Droid
     [Activity(Theme = "@style/Theme.Splash", MainLauncher = true, NoHistory = true, ScreenOrientation = ScreenOrientation.Portrait)]
     class SplashActivity : Activity
     {
-        private static double MinSplachhScreenTimeMS = 1000;
+        private static double MinSplashScreenTimeMS = 1000;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -18,9 +18,9 @@ namespace TvGuide.Droid
             base.OnCreate(bundle);
 
             TimeSpan diff = DateTime.Now - start;
-            if (diff.TotalMilliseconds < MinSplachhScreenTimeMS)
+            if (diff.TotalMilliseconds < MinSplashScreenTimeMS)
             {
-                Thread.Sleep((int)(MinSplachhScreenTimeMS - diff.TotalMilliseconds));
+                Thread.Sleep((int)(MinSplashScreenTimeMS - diff.TotalMilliseconds));
             }
             StartActivity(typeof(MainActivity));
         }

@@ -13,8 +13,8 @@ namespace Common.Droid.Utils
 {
     public class PlatformSpecificUtils : IPlatformSpecificUtils
     {
-        private Typeface textTypeface;
-        private string textTypefaceName;
+        private Typeface _textTypeface;
+        private string _textTypefaceName;
 
         //---------------------------------------------------------------------
         public bool AddCalendarAppointment(string title, string description, DateTime startTime, DateTime stopTime)
@@ -85,13 +85,13 @@ namespace Common.Droid.Utils
                 return Typeface.Default;
             }
 
-            if (this.textTypeface == null || this.textTypefaceName != fontName)
+            if (this._textTypeface == null || this._textTypefaceName != fontName)
             {
-                this.textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
-                this.textTypefaceName = fontName;
+                this._textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                this._textTypefaceName = fontName;
             }
 
-            return this.textTypeface;
+            return this._textTypeface;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace TvGuide.Settings
 
         const string SelectedChannelsPreferenceKey = "SelectedChannelsSettingsKey";
         const string SerializeSeparator = "<[0]>";
-        ReadOnlyCollection<TvData.Channel> __channels;
+        ReadOnlyCollection<TvData.Channel> _channels;
 
         public SelectedChannelsSettings()
         {
@@ -26,7 +26,7 @@ namespace TvGuide.Settings
         {
             get
             {
-                if (__channels == null)
+                if (_channels == null)
                 {
                     List<TvData.Channel> channels = new List<TvData.Channel>();
                     try
@@ -50,20 +50,20 @@ namespace TvGuide.Settings
                     {
                     }
 
-                    __channels = new ReadOnlyCollection<TvData.Channel>(channels);
+                    _channels = new ReadOnlyCollection<TvData.Channel>(channels);
                 }
 
-                if (!__channels.Any())
+                if (!_channels.Any())
                     return Data.Channels.DefaultChannels;
 
-                return __channels;
+                return _channels;
             }
             set
             {
-                __channels = value;
+                _channels = value;
 
                 string data = string.Empty;
-                foreach (var channel in __channels)
+                foreach (var channel in _channels)
                     data += channel.Id + SerializeSeparator;
 
                 Preferences.Set(SelectedChannelsPreferenceKey, data.Compress());

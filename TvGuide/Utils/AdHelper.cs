@@ -15,7 +15,7 @@ namespace TvGuide.Utils
 
         public static AdProvider PreferredAdProvider = AdProvider.AdMob;
 
-        public static async Task<List<AdUnitId>> GetAddUnitId()
+        public static async Task<List<AdUnitId>> GetAdUnitIds()
         {
             if (!ApplicationSettings.Instance.ForceAds)
             {

@@ -28,7 +28,7 @@ namespace TvGuide.UI.Common.Controls
         public async Task ShownAsync()
         {
             _shown = true;
-            List<HorizontalBannerAdControl.AdUnitId> adUnitIds = await AdHelper.GetAddUnitId();
+            List<HorizontalBannerAdControl.AdUnitId> adUnitIds = await AdHelper.GetAdUnitIds();
 
             if (!_shown || _bannerAdControl != null || adUnitIds.Count == 0)
                 return;

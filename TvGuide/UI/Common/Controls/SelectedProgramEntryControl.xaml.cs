@@ -42,8 +42,8 @@ namespace TvGuide.UI.Common.Controls
             UpdateProgress();
 
             var formattedString = new FormattedString();
-            formattedString.Spans.Add(new Span { Text = GetInfoString1(ProgramEntry), FontAttributes = FontAttributes.None, FontSize = _label.FontSize });
-            formattedString.Spans.Add(new Span { Text = Environment.NewLine + GetInfoString2(ProgramEntry), FontAttributes = FontAttributes.Bold, FontSize = _label.FontSize });
+            formattedString.Spans.Add(new Span { Text = GetTimeAndChannelText(ProgramEntry), FontAttributes = FontAttributes.None, FontSize = _label.FontSize });
+            formattedString.Spans.Add(new Span { Text = Environment.NewLine + GetTitleText(ProgramEntry), FontAttributes = FontAttributes.Bold, FontSize = _label.FontSize });
             if (!String.IsNullOrWhiteSpace(programEntry.Program.Punchline))
                 formattedString.Spans.Add(new Span { Text = Environment.NewLine + programEntry.Program.Punchline, FontAttributes = FontAttributes.Italic, FontSize = _label.FontSize });
             _label.FormattedText = formattedString;
@@ -78,15 +78,15 @@ namespace TvGuide.UI.Common.Controls
             await ProgramUtils.ShowContextMenuAsync(ProgramEntry.Channel, ProgramEntry.Program);
         }
 
-        private double __progress;
+        private double _progress;
         private double Progress
         {
-            get { return __progress; }
+            get { return _progress; }
             set
             {
-                if (Math.Abs(__progress - value) > 1E-10)
+                if (Math.Abs(_progress - value) > 1E-10)
                 {
-                    __progress = value;
+                    _progress = value;
 
                     if (_progressBoxView == null)
                     {
@@ -103,14 +103,14 @@ namespace TvGuide.UI.Common.Controls
 
         private BoxView _progressBoxView;
 
-        private static string GetInfoString1(Settings.ProgramEntry programEntry)
+        private static string GetTimeAndChannelText(Settings.ProgramEntry programEntry)
         {
             return Utils.TimeUtil.GetTimeString(programEntry.Program.Time, Utils.TimeUtil.TimeFormats.Hour24) + "-" +
                    Utils.TimeUtil.GetTimeString(programEntry.Program.Time + programEntry.Program.Duration, Utils.TimeUtil.TimeFormats.Hour24) + " - " +
                    programEntry.Channel.Name;
         }
 
-        private static string GetInfoString2(Settings.ProgramEntry programEntry)
+        private static string GetTitleText(Settings.ProgramEntry programEntry)
         {
             return programEntry.Program.Title;
         }

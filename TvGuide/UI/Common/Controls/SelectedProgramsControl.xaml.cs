@@ -33,12 +33,12 @@ namespace TvGuide.UI.Common.Controls
 
         public bool IsEmpty
         {
-            get { return __isEmpty; }
+            get { return _isEmpty; }
             private set
             {
-                if (__isEmpty != value)
+                if (_isEmpty != value)
                 {
-                    __isEmpty = value;
+                    _isEmpty = value;
                     IsEmptyChanged(this, new EventArgs());
                 }
             }
@@ -141,7 +141,7 @@ namespace TvGuide.UI.Common.Controls
         }
 
         public event EventHandler IsEmptyChanged = delegate { };
-        private bool __isEmpty = true;
+        private bool _isEmpty = true;
         private readonly Data.RunDay _runDay;
     }
 }

@@ -54,7 +54,7 @@ namespace TvGuide.UI.Common.Pages
 		    _updateTimer.TimerElapsed += _updateTimer_TimerElapsed;
 		    _updateTimer.Start(TimeSpan.FromSeconds(5), null);
 
-			LayoutValues.LayoutValuesChanged += LayoutValues_LayoutValuesChangedNew;
+			LayoutValues.LayoutValuesChanged += LayoutValues_LayoutValuesChanged;
         }
 
 		private async void MainPage_OnAppearing(object sender, EventArgs e)
@@ -78,7 +78,7 @@ namespace TvGuide.UI.Common.Pages
 			_adControl.Hided();
 		}
 
-		private void LayoutValues_LayoutValuesChangedNew(object sender, EventArgs e)
+		private void LayoutValues_LayoutValuesChanged(object sender, EventArgs e)
 		{
 			LoadChannels(true);
 		}
