@@ -47,7 +47,7 @@ namespace TvGuide.Settings
                     ProgramAdded(this, new ProgramEventArgs(programEntry));
 
                 if (!suppressSave)
-                    SaveSchedule();
+                    SavePrograms();
             }
         }
 
@@ -61,7 +61,7 @@ namespace TvGuide.Settings
                     ProgramRemoved(this, new ProgramEventArgs(programEntry));
 
                 if (!suppressSave)
-                    SaveSchedule();
+                    SavePrograms();
             }
         }
 
@@ -144,7 +144,7 @@ namespace TvGuide.Settings
             return programEntries;
         }
 
-        void SaveSchedule()
+        void SavePrograms()
         {
             RunDay today = AppController.Instance.RunDays.First();
 
@@ -188,7 +188,7 @@ namespace TvGuide.Settings
             public double GetProgress()
             {
                 var timeFromStart = DateTime.UtcNow - Program.Time;
-                double progress = (double)timeFromStart.Ticks / (double)Program.Duration.Ticks;
+                double progress = (double)timeFromStart.Ticks / Program.Duration.Ticks;
 
                 progress = Math.Min(1, Math.Max(progress, 0));
                 return progress;

@@ -45,10 +45,7 @@ namespace TvGuide.UI.Common.Pages
             _aboutToolbarItem.Text = AppResources.MainPage_AboutToolbarItem;
             _perfTestToolbarItem.Text = "Performance Test";
 
-            string pleaseRateTitle = AppResources.MainPage_ShareTitle;
-            string pleaseRateMessage = AppResources.MainPage_ShareText;
-
-            PleaseRateHandler.Start(true, pleaseRateTitle, pleaseRateMessage, 30);
+            PleaseRateHandler.Start(true, AppResources.MainPage_ShareTitle, AppResources.MainPage_ShareText, 30);
 
 		    _updateTimer = new Timer();
 		    _updateTimer.TimerElapsed += _updateTimer_TimerElapsed;

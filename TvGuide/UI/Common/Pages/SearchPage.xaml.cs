@@ -135,7 +135,7 @@ namespace TvGuide.UI.Common.Pages
 
             LastSearchResults = new List<Program>();
 
-            Task searchTask = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 try
                 {
